@@ -1,0 +1,6 @@
+namespace BrivaTec
+{
+    public class AppConfigObject
+    {
+    }
+}

@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+
+namespace BrivaTec
+{
+    /// <summary>
+    /// 窗口形式,容器类
+    /// </summary>
+    public class Container4WinForm : IContainer
+    {
+        private IComponent _owner;
+        private Control _containerControl;
+        private ComponentCollection _components;
+
+        /// <summary>
+        /// 构造函数
+        /// </summary>
+        /// <param name="owner">The owner.</param>
+        /// <param name="containerControl">The container control.</param>
+        public Container4WinForm(IComponent owner, Control containerControl)
+        {
+            this._owner = owner;
+            this._components = new ComponentCollection();
+            this._containerControl = containerControl;
+        }
+
+        /// <summary>
+        /// 所属插件
+        /// </summary>
+        public IComponent Owner
+        {
+            get { return _owner; }
+        }
+
+        /// <summary>
+        /// 容器控件
+        /// </summary>
+        public Control ContainerControl
+        {
+            get { return _containerControl; }
+        }
+
+        public ComponentCollection Components
+        {
+            get { return _components; }
+        }
+
+        /// <summary>
+        /// 采用默认的key,启动添加
+        /// </summary>
+        /// <param name="component"></param>
+        public void Add(IComponent component)
+        {
+            // Only a Form can be hosted here; any other component is rejected before the container
+            // or its control list is touched.
+            Form form = component as Form;
+            if (form == null)
+            {
+                throw new InvalidCastException("添加的组件不是WinForm组件.");
+            }
+
+            // A Form must stop being top-level before it can be added as a child control; adding a
+            // top-level Form to a Controls collection throws.
+            form.TopLevel = false;
+            // The form joins the container control before the component collection, so a failure
+            // here leaves the collection unchanged.
+            _containerControl.Controls.Add(form);
+            _components.Add(component);
+
+            form.Show();
+
+        }
+        /// <summary>
+        /// 启动添加
+        /// </summary>
+        /// <param name="component">The component.</param>
+        /// <param name="key">The key.</param>
+        public void Add(IComponent component, string key)
+        {
+            Form form = component as Form;
+            if (form == null)
+            {
+                throw new InvalidCastException("添加的组件不是WinForm组件.");
+            }
+            form.TopLevel = false;
+
+            // The key becomes the form's Name, which is what Remove(string) later matches through
+            // RemoveByKey.
+            form.Name = key;
+            _containerControl.Controls.Add(form);
+
+            _components.Add(component, key);
+            form.Show();
+        }
+
+        /// <summary>
+        /// 从容器中移除组件
+        /// </summary>
+        /// <param name="component">The component.</param>
+        public void Remove(IComponent component)
+        {
+            // Non-Form components skip the control search and are only dropped from the component
+            // collection.
+            Form form = component as Form;
+            Control control = null;
+            if (form != null)
+            {
+                foreach (Control ctl in _containerControl.Controls)
+                {
+                    if (ctl.Equals(form))
+                    {
+                        control = ctl;
+                        break;
+                    }
+                }
+                if (control != null)
+                {
+                    _containerControl.Controls.Remove(control);
+                }
+            }
+            _components.Remove(component);
+        }
+
+        /// <summary>
+        /// 从容器中移除组件
+        /// </summary>
+        /// <param name="key">The key.</param>
+        public void Remove(string key)
+        {
+            // RemoveByKey matches the control Name set in Add(component, key); a form added
+            // without a key is not found this way.
+            _containerControl.Controls.RemoveByKey(key);
+            _components.Remove(key);
+        }
+
+        public void Clear()
+        {
+            // Clearing Controls detaches the forms but does not dispose them.
+            _containerControl.Controls.Clear();
+            _components.Clear();
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                // Order matters: the collection is disposed first, then each hosted control, then
+                // the container control itself, so the container control is no longer usable
+                // afterwards.
+                _components.Dispose();
+                foreach (Control c in _containerControl.Controls)
+                {
+                    c.Dispose();
+                }
+                _containerControl.Dispose();
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        public bool ContainsKey(string key)
+        {
+            return _components.ContainsKey(key);
+        }
+
+        public IComponent Get(string key)
+        {
+            return _components.Get(key);
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+namespace BrivaTec
+{
+    public class PluginListHandle4Control : PluginListHandle
+    {
+
+        /// <summary>
+        /// Only fixes the handle type; all behaviour comes from PluginListHandle.
+        /// </summary>
+        public PluginListHandle4Control(ICore4Plugin core, List<IPlugin> plugins) : base(core, plugins)
+        {
+        }
+    }
+}
