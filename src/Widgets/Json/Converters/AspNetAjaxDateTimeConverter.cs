@@ -1,4 +1,5 @@
 using System;
+using Newtonsoft.Json;
 using System.Globalization;
 namespace BrivaTec.Widgets.Json.Converters
 {

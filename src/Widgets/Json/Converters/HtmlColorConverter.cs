@@ -1,4 +1,5 @@
 using System;
+using Newtonsoft.Json;
 using System.Drawing;
 namespace BrivaTec.Widgets.Json.Converters
 {

@@ -1,0 +1,13 @@
+namespace BrivaTec
+{
+    /// <summary>
+    /// 日志级别
+    /// </summary>
+    public enum LoggerType
+    {
+        kDebug,
+        kInfomation,
+        kWarning,
+        kError
+    }
+}

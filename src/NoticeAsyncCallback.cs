@@ -1,0 +1,7 @@
+namespace BrivaTec
+{
+    /// <summary>
+    /// Receives the result of a notice sent with Notify.
+    /// </summary>
+    public delegate void NoticeAsyncCallback(NoticeResult result);
+}
