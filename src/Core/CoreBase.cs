@@ -148,7 +148,7 @@ namespace BrivaTec.Core
             {
                 return new SysNoticeResult(false, "消息接收者为空或者指定错误的对象。");
             }
-            BrivaTec.Core.IPlugin plugin = plugsHandeInstance.Plugin;
+            IPlugin plugin = plugsHandeInstance.Plugin;
             Log(LoggerType.kDebug, "[Core] :: OnDispatchToPlugin :: 线程【{2}】,在处理消息{0},消息接收Plugin是否为空:{1}", notice.ToString(), plugin == null, System.Threading.Thread.CurrentThread.ManagedThreadId);
             if (plugin == null)
             {
@@ -676,7 +676,7 @@ namespace BrivaTec.Core
         /// </summary>
         public PluginListHandle FindAll()
         {
-            List<IPlugin> tempList = new List<BrivaTec.Core.IPlugin>();
+            List<IPlugin> tempList = new List<IPlugin>();
 
             List<IPlugin> plugins = _runtime4Winform.FindAll();
             List<IPlugin> plugins1 = _runtime4Service.FindAll();

@@ -15,7 +15,7 @@ namespace BrivaTec.Core
         /// <summary>
         /// The constructor is internal, so only the core creates these results.
         /// </summary>
-        internal SysNoticeResult(bool result, string message, object resultObj = null)
+        internal SysNoticeResult(bool result, string message = "", object resultObj = null)
         {
             _result = result;
             _message = message;

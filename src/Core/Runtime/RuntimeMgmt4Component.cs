@@ -1,4 +1,3 @@
-using BrivaTec.Core.Context;
 using System.Windows.Forms;
 using System.ComponentModel;
 using BrivaTec.Core.Collection;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BrivaTec.Core.Context;
 using System.Windows.Forms;
 using System.ComponentModel;
 using BrivaTec.Core.Collection;
@@ -51,7 +50,7 @@ namespace BrivaTec.Core.Runtime
             {
                 // Only models whose NType equals this manager's tag are started, so several
                 // managers can share one model dictionary.
-                if (pModel.NType == _componentTag && pModel.AutoStart)
+                if ((int)pModel.NType == _componentTag && pModel.AutoStart)
                 {
                     CreatePlugin(pModel.ID, pModel.AliasName, null, pModel.StartParams);
                 }

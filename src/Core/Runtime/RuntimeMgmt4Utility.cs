@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BrivaTec.Core.Context;
 using System.Windows.Forms;
 using System.ComponentModel;
 using BrivaTec.Core.Collection;
