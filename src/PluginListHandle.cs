@@ -28,7 +28,7 @@ namespace BrivaTec
         {
             // This list handle is passed as the target so the core can send the notice to every
             // plugin in the list.
-            BrivaTec.Core.AppNotice notice = new BrivaTec.Core.AppNotice((int)priority, 1, sender, this, content);
+            BrivaTec.Core.AppNotice notice = new BrivaTec.Core.AppNotice((int)priority, (int)NoticeProcessType.kDispatchToPluginList, sender, this, content);
 
             return _core.Notify(notice, callback);
         }
@@ -36,7 +36,7 @@ namespace BrivaTec
         public NoticeResult SyncNotify(IPlugin sender, BrivaTec.Core.AppNoticeContent content)
         {
             // The priority is fixed at 2 here, while PluginHandle.SyncNotify uses 4.
-            BrivaTec.Core.AppNotice notice = new BrivaTec.Core.AppNotice(2, 1, sender, this, content);
+            BrivaTec.Core.AppNotice notice = new BrivaTec.Core.AppNotice(2, (int)NoticeProcessType.kDispatchToPluginList, sender, this, content);
 
             return _core.SyncNotify(notice);
         }

@@ -136,8 +136,8 @@ namespace BrivaTec.Core.Collection
             List<T> list = new List<T>();
             foreach (T component in _componentList.Values)
             {
-                // Throws if any cached component has a null UserObject.
-                if (component.UserObject.Equals(userObject))
+                // A component with a null UserObject does not match.
+                if (component.UserObject != null && component.UserObject.Equals(userObject))
                 {
                     list.Add(component);
                 }
