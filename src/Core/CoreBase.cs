@@ -891,7 +891,6 @@ namespace BrivaTec.Core
                     this._runtime4Control.Dispose();
                     this._noticeDispatcher.Dispose();
 
-                    this._logger = null;
                     this._runtime4Service = null;
                     this._runtime4Winform = null;
                     this._runtime4Utility = null;

@@ -147,12 +147,6 @@ namespace BrivaTec.Core.Dispatcher
         {
             Thread newThread = new Thread(delegate()
             {
-                // Register the thread as idle before its first Dequeue so OnAddTask can look up
-                // its name in the map.
-                lock (_syncroot) {
-                    _threadUsedStateDic[Thread.CurrentThread.Name] = false;
-                }
-
                 NoticeTaskModel<Notice> task = null;
 
                 while (!_stopped)
@@ -217,6 +211,9 @@ namespace BrivaTec.Core.Dispatcher
             newThread.IsBackground = true;
             // The GUID name is the key into _threadUsedStateDic, so it must be set before Start.
             newThread.Name = Guid.NewGuid().ToString();
+            // Registered as idle before the thread starts, under the lock OnAddTask holds, so
+            // OnAddTask can look up its name and Dispose never interrupts it waiting for that lock.
+            _threadUsedStateDic[newThread.Name] = false;
             _threadList.Add(newThread);
 
             newThread.Start();
