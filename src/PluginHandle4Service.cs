@@ -18,7 +18,7 @@ namespace BrivaTec
 
             if (container != null)
             {
-                container.Add(_plugin);
+                container.Add(_plugin, _plugin.InstanceId);
 
             }
             else
