@@ -267,7 +267,9 @@ namespace BrivaTec.Core.Dispatcher
                         }
                     }
                     _threadList.Clear();
-                    _taskQueue.Dispose();
+                    // Cleared, not disposed: a worker that is still finishing its loop may
+                    // dequeue once more, and then finds the queue empty and stops.
+                    _taskQueue.Clear();
                 }
             }
             IsDisposed = true;
