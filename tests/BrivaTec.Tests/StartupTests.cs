@@ -37,6 +37,7 @@ namespace BrivaTec.Tests
             }
             Assert.Equal(3, core.FindAll().PluginList.Count);
 
+            form.Invoke(new MethodInvoker(form.Close));
             CloseStartup(core, thread);
         }
 
