@@ -47,7 +47,7 @@ namespace BrivaTec.Tests
                 Assert.Equal("消息接收者为空或者指定错误的对象。", noReceiver.Message);
                 Assert.False(disposed.Result);
                 Assert.Equal("消息接收者已经释放。", disposed.Message);
-                Assert.Equal(0, Helpers.Plugin<EchoService>(handle).Record.Keys.Count);
+                Assert.Empty(Helpers.Plugin<EchoService>(handle).Record.Keys);
             }
         }
 

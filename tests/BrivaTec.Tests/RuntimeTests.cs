@@ -46,7 +46,7 @@ namespace BrivaTec.Tests
                 core.RemoveComponent(tool);
 
                 Assert.Null(core.FindPlugin("Echo_1", Service));
-                Assert.Equal(1, core.FindPlugins("Echo", Service).PluginList.Count);
+                Assert.Single(core.FindPlugins("Echo", Service).PluginList);
                 Assert.Null(core.FindPlugins((object)"uo", Service));
                 Assert.Null(core.FindUtility("Tool"));
             }

@@ -35,13 +35,13 @@ namespace BrivaTec.Widgets.Logger
         /// </summary>
         public bool Log(LoggerType ntype, string msg, params object[] args)
         {
-            string text = (args != null && args.Length > 0) ? string.Format(msg, args) : msg;
             lock (_syncRoot)
             {
                 if (_logPath == null)
                 {
                     return false;
                 }
+                string text = (args != null && args.Length > 0) ? string.Format(msg, args) : msg;
                 File.AppendAllText(_logPath, string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] {2}{3}", DateTime.Now, ntype, text, Environment.NewLine));
                 return true;
             }
