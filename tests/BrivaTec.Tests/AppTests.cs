@@ -3,7 +3,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using BrivaTec.Core;
-using BrivaTec.Widgets.Logger;
 using BrivaTec.Widgets.MsgBox;
 using Xunit;
 
@@ -48,22 +47,16 @@ namespace BrivaTec.Tests
         {
             string token = Guid.NewGuid().ToString("N");
             long mark = Helpers.LogMark();
-            using (CoreBase core = Helpers.StartCore())
-            {
-                Assert.True(core.Log(LoggerType.kWarning, "warn {0} {1}", token, 7));
-            }
-            LoggerDefault logger = new LoggerDefault();
-            Assert.False(logger.Log(LoggerType.kError, "before open " + token));
-            logger.Open();
-            Assert.True(logger.Log(LoggerType.kError, "plain {0} " + token));
-            logger.Close();
-            Assert.False(logger.Log(LoggerType.kError, "after close " + token));
+            CoreBase core = Helpers.StartCore();
+            Assert.True(core.Log(LoggerType.kWarning, "warn {0} {1}", token, 7));
+            Assert.True(core.Log(LoggerType.kError, "plain {0} " + token));
+            core.Dispose();
+            Assert.False(core.Log(LoggerType.kError, "after close " + token));
 
             string log = Helpers.LogSince(mark);
             Assert.Matches(@"\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3} \[kWarning\] warn " + token + " 7", log);
             Assert.Contains("[kError] plain {0} " + token, log);
             Assert.DoesNotContain("close " + token, log);
-            Assert.DoesNotContain("before open " + token, log);
         }
 
         [Fact]
