@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using System.Xml;
 using BrivaTec.Core;
 using BrivaTec.Core.Collection;
@@ -49,6 +50,46 @@ namespace BrivaTec.Tests
                 Assert.Single(core.FindPlugins("Echo", Service).PluginList);
                 Assert.Null(core.FindPlugins((object)"uo", Service));
                 Assert.Null(core.FindUtility("Tool"));
+            }
+        }
+
+        private static UtilityBase Log(string instanceId)
+        {
+            UtilityBase log = new UtilityBase();
+            log.Init(null, null, new UtilityInitArgs { ComponentId = "log", InstanceId = instanceId });
+            return log;
+        }
+
+        [Fact]
+        public void CacheLookupsHoldWhileAnotherThreadAddsAndRemoves()
+        {
+            Collection4Cache<IUtility> cache = new Collection4Cache<IUtility>();
+            for (int i = 0; i < 500; i++)
+            {
+                cache.Add("log", "log_" + i, Log("log_" + i));
+            }
+            bool stop = false;
+            Thread writer = new Thread(() =>
+            {
+                for (int i = 500; !stop; i++)
+                {
+                    cache.Add("log", "log_" + i, Log("log_" + i));
+                    cache.Remove("log_" + i);
+                }
+            });
+            writer.Start();
+            try
+            {
+                for (int i = 0; i < 2000; i++)
+                {
+                    Assert.Empty(cache.FindList((object)"uo"));
+                    Assert.InRange(cache.FindList("log").Count, 500, 501);
+                }
+            }
+            finally
+            {
+                stop = true;
+                writer.Join();
             }
         }
 

@@ -84,14 +84,17 @@ namespace BrivaTec.Core.Collection
         /// </summary>
         public T Find(String instanceId)
         {
-            // Find and the other lookups take no lock, so they can race with Add or Remove on
-            // another thread.
-            if (_componentList.ContainsKey(instanceId))
+            // Find and the other lookups take the lock Add and Remove hold, so they never read a
+            // dictionary another thread is changing.
+            lock (_syncRoot)
             {
-                return _componentList[instanceId];
-            }
+                if (_componentList.ContainsKey(instanceId))
+                {
+                    return _componentList[instanceId];
+                }
 
-            return default(T);
+                return default(T);
+            }
         }
 
         /// <summary>
@@ -99,20 +102,23 @@ namespace BrivaTec.Core.Collection
         /// </summary>
         public T Find(String componentId, String instanceAlias)
         {
-            if (_components.ContainsKey(componentId))
+            lock (_syncRoot)
             {
-                var item = _components[componentId];
-                // Returns the first instance whose alias matches; with duplicate aliases the pick
-                // follows dictionary order.
-                foreach (var pair in item.Values)
+                if (_components.ContainsKey(componentId))
                 {
-                    if (pair.AliasInstance == instanceAlias)
+                    var item = _components[componentId];
+                    // Returns the first instance whose alias matches; with duplicate aliases the
+                    // pick follows dictionary order.
+                    foreach (var pair in item.Values)
                     {
-                        return pair;
+                        if (pair.AliasInstance == instanceAlias)
+                        {
+                            return pair;
+                        }
                     }
                 }
+                return default(T);
             }
-            return default(T);
         }
 
         /// <summary>
@@ -120,12 +126,15 @@ namespace BrivaTec.Core.Collection
         /// </summary>
         public List<T> FindList(String componentId)
         {
-            if (_components.ContainsKey(componentId))
+            lock (_syncRoot)
             {
-                return new List<T>(_components[componentId].Values);
+                if (_components.ContainsKey(componentId))
+                {
+                    return new List<T>(_components[componentId].Values);
+                }
+                // An unknown component id gives null, not an empty list.
+                return null;
             }
-            // An unknown component id gives null, not an empty list.
-            return null;
         }
         
         /// <summary>
@@ -134,12 +143,15 @@ namespace BrivaTec.Core.Collection
         public List<T> FindList(Object userObject)
         {
             List<T> list = new List<T>();
-            foreach (T component in _componentList.Values)
+            lock (_syncRoot)
             {
-                // A component with a null UserObject does not match.
-                if (component.UserObject != null && component.UserObject.Equals(userObject))
+                foreach (T component in _componentList.Values)
                 {
-                    list.Add(component);
+                    // A component with a null UserObject does not match.
+                    if (component.UserObject != null && component.UserObject.Equals(userObject))
+                    {
+                        list.Add(component);
+                    }
                 }
             }
             return list;
@@ -151,7 +163,10 @@ namespace BrivaTec.Core.Collection
         /// </summary>
         public List<T> FindAll()
         {
-            return new List<T>(_componentList.Values);
+            lock (_syncRoot)
+            {
+                return new List<T>(_componentList.Values);
+            }
         }
 
         /// <summary>
@@ -161,19 +176,22 @@ namespace BrivaTec.Core.Collection
         public String NextInstanceId(String componentId)
         {
             int maxIndex = 0;
-            if (_components.ContainsKey(componentId))
+            lock (_syncRoot)
             {
-                int indexValue = 0;
-                List<String> instances = new List<string>(_components[componentId].Keys);
-                foreach (String s in instances)
+                if (_components.ContainsKey(componentId))
                 {
-                    String[] array = s.Split(new Char[] { '_' });
-                    // Every instance id must end in "_" plus an integer; any other key makes
-                    // Convert.ToInt32 throw.
-                    indexValue = Convert.ToInt32(array[array.Length - 1]);
-                    if (indexValue >= maxIndex)
+                    int indexValue = 0;
+                    List<String> instances = new List<string>(_components[componentId].Keys);
+                    foreach (String s in instances)
                     {
-                        maxIndex = indexValue + 1;
+                        String[] array = s.Split(new Char[] { '_' });
+                        // Every instance id must end in "_" plus an integer; any other key makes
+                        // Convert.ToInt32 throw.
+                        indexValue = Convert.ToInt32(array[array.Length - 1]);
+                        if (indexValue >= maxIndex)
+                        {
+                            maxIndex = indexValue + 1;
+                        }
                     }
                 }
             }
@@ -195,8 +213,11 @@ namespace BrivaTec.Core.Collection
             {
                 if (disposing)
                 {
-                    _componentList.Clear();
-                    _components.Clear();
+                    lock (_syncRoot)
+                    {
+                        _componentList.Clear();
+                        _components.Clear();
+                    }
                 }
             }
             // Set even when called with disposing false, so later calls do nothing.
