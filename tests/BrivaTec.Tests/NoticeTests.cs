@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using BrivaTec.Core;
 using Xunit;
@@ -30,6 +31,28 @@ namespace BrivaTec.Tests
                 Assert.True(sync.Result);
                 Assert.Equal("sync", sync.ResultObj);
                 Assert.Equal("Echo_0", sync.Message);
+            }
+        }
+
+        [Fact]
+        public void EveryQueuedNoticeIsAnsweredOnceByASingleWorkerThoughItsCallbackThrows()
+        {
+            using (CoreBase core = Helpers.StartCore(new CoreBase(1)))
+            {
+                PluginHandle handle = core.FindPlugin("Echo", "echo", Service);
+                int answered = 0;
+                for (int i = 0; i < 300; i++)
+                {
+                    Assert.True(handle.Notify(null, new AppNoticeContent(9, i), NoticePriority.Normal, r =>
+                    {
+                        Interlocked.Increment(ref answered);
+                        throw new InvalidOperationException("callback");
+                    }));
+                }
+
+                Assert.True(Helpers.WaitUntil(() => Helpers.Plugin<EchoService>(handle).Record.Count(9) == 300 && answered >= 300), "answered " + answered);
+                Thread.Sleep(100);
+                Assert.Equal(300, answered);
             }
         }
 

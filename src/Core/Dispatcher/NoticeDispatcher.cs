@@ -103,7 +103,7 @@ namespace BrivaTec.Core.Dispatcher
             bool result = false;
             lock (_syncroot)
             {
-                // Pool is full: wake one idle worker rather than creating another. Below the limit
+                // Pool is full: wake the idle workers rather than creating another. Below the limit
                 // a new thread is made on every call, even when an existing worker is idle.
                 if (_threadList.Count >= _concurrency)
                 {
@@ -111,16 +111,15 @@ namespace BrivaTec.Core.Dispatcher
                     foreach (Thread t in _threadList)
                     {
                         // A thread counts as idle only if it is blocked and its map entry says it
-                        // is not handling a notice, so a handler that blocks on a wait is not
-                        // interrupted.
+                        // is not handling a notice.
                         if ((t.ThreadState & System.Threading.ThreadState.WaitSleepJoin) != 0 && !_threadUsedStateDic[t.Name])
                         {
                             _logger.Log(LoggerType.kDebug, "[NoticeDispatcher] :: OnAddTask ::开启线程{0}执行消息。", t.ManagedThreadId);
 
                             result = true;
-                            // Interrupt breaks the worker's infinite sleep with
-                            // ThreadInterruptedException, and the worker loops back to Dequeue.
-                            t.Interrupt();
+                            // The workers wait on this lock, so the pulse wakes them and each loops
+                            // back to Dequeue; the lock is static, so every waiting worker is woken.
+                            Monitor.PulseAll(_syncroot);
                             break;
                         }
                     }
@@ -162,6 +161,9 @@ namespace BrivaTec.Core.Dispatcher
                         if (task != null)
                         {
                             _logger.Log(LoggerType.kDebug, "[NoticeDispatcher] :: StartNewThread :: 线程【{0}】处理消息【{1},priority:{2}】开始》", Thread.CurrentThread.ManagedThreadId, task.Notice.ToString(), task.Priority);
+                            // Set once the handled event has been raised, so a handler that throws is
+                            // not raised again with a failed result.
+                            bool reported = false;
                             try
                             {
                                 lock (_syncroot) {
@@ -173,6 +175,7 @@ namespace BrivaTec.Core.Dispatcher
                                 _logger.Log(LoggerType.kDebug, "[NoticeDispatcher] :: StartNewThread :: 消息{0}开始执行", task.Notice.ToString());
                                 NoticeResult result = OnActionHandlingNotice(task.Notice);
                                 _logger.Log(LoggerType.kDebug, "[NoticeDispatcher] :: StartNewThread :: 消息{0}执行完成", task.Notice.ToString());
+                                reported = true;
                                 OnActionHandledNotice(task.Notice, result);
                                 _logger.Log(LoggerType.kDebug, "[NoticeDispatcher] :: StartNewThread :: 消息{0}通知完成", task.Notice.ToString());
                             }
@@ -185,7 +188,10 @@ namespace BrivaTec.Core.Dispatcher
                                 _logger.Log(LoggerType.kDebug, "[NoticeDispatcher] :: StartNewThread :: 消息{0}处理出错{1}", task.Notice.ToString(), ex.Message);
                                 string msg = string.Format("处理任务出错，信息为：{0}", ex.Message);
                                 NoticeResult result = new SysNoticeResult(false, msg);
-                                OnActionHandledNotice(task.Notice, result);
+                                if (!reported)
+                                {
+                                    OnActionHandledNotice(task.Notice, result);
+                                }
                             }
                             finally
                             {
@@ -199,12 +205,25 @@ namespace BrivaTec.Core.Dispatcher
                         }
                         else
                         {
-                            // Idle workers park here instead of exiting; OnAddTask or Dispose
-                            // wakes them with Interrupt.
-                            Thread.Sleep(Timeout.Infinite);
+                            // Idle workers park here instead of exiting. The queue is checked again
+                            // under the lock OnAddTask pulses, so a notice added meanwhile is not
+                            // missed; Dispose wakes them with Interrupt.
+                            lock (_syncroot)
+                            {
+                                if (_taskQueue.Count <= 0)
+                                {
+                                    Monitor.Wait(_syncroot);
+                                }
+                            }
                         }
                     }
                     catch (ThreadInterruptedException) { }
+                    catch (Exception ex)
+                    {
+                        // A handled-notice handler that throws on a failed result must not end
+                        // the worker, and with it the process.
+                        _logger.Log(LoggerType.kError, "[NoticeDispatcher] :: StartNewThread :: 通知出错{0}", ex.Message);
+                    }
                 }
             });
             // Background threads do not keep the process alive at exit.
