@@ -129,9 +129,9 @@ namespace BrivaTec.Plugins
             switch (content.Key)
             {
                 case (int)SysNoticeKey.kShowDialog:
-                    // The exception is thrown inside the marshalled delegate rather than here, so
-                    // the caller's result still reads as handled and the error surfaces on the UI
-                    // thread.
+                    // The exception is thrown inside the delegate rather than here, so the caller's
+                    // result still reads as handled; BeginInvoke logs the error when it runs inline,
+                    // and it surfaces on the UI thread when marshalled.
                     BeginInvoke(() =>
                                     {
                                         throw new NotSupportedException("UserControlPlugin不支持kShowDialog消息。");
@@ -221,22 +221,25 @@ namespace BrivaTec.Plugins
 
         /// <summary>
         /// Runs method on this control's UI thread, either asynchronously or inline when already on
-        /// it. On any exception the method is run inline anyway, so it can run a second time, or
-        /// off the UI thread, and a failure inside it is logged rather than surfaced.
+        /// it. If it cannot be marshalled, it is run inline instead; a failure inside the method is
+        /// logged rather than surfaced, and the method is not run a second time.
         /// </summary>
         protected void BeginInvoke(MethodInvoker method)
         {
+            // Set once the method starts, so a failure inside it is logged, not run again.
+            bool started = false;
+            MethodInvoker run = () => { started = true; method(); };
             try
             {
                 // InvokeRequired needs a created handle; before that it reports false and the
                 // method runs inline on the calling thread.
                 if (this != null && this.InvokeRequired)
                 {
-                    base.BeginInvoke(method);
+                    base.BeginInvoke(run);
                 }
                 else
                 {
-                    method();
+                    run();
                 }
             }
             catch (Exception ex)
@@ -244,7 +247,10 @@ namespace BrivaTec.Plugins
                 // Core is only set by Init, so a failure before Init throws a
                 // NullReferenceException here instead of logging.
                 this.Core.Log(LoggerType.kWarning, "ControlP :: BeginInvoke[1]异常,msg:{0}", ex.Message);
-                method();
+                if (!started)
+                {
+                    method();
+                }
             }
             
 
@@ -254,21 +260,27 @@ namespace BrivaTec.Plugins
         /// </summary>
         protected void BeginInvoke(MethodInvoker method, ISynchronizeInvoke si)
         {
+            // Set once the method starts, so a failure inside it is logged, not run again.
+            bool started = false;
+            MethodInvoker run = () => { started = true; method(); };
             try
             {
                 if (si != null && si.InvokeRequired)
                 {
-                    si.BeginInvoke(method, null);
+                    si.BeginInvoke(run, null);
                 }
                 else
                 {
-                    method();
+                    run();
                 }
             }
             catch (Exception ex)
             {
                 this.Core.Log(LoggerType.kWarning, "ControlP :: BeginInvoke[2]异常,msg:{0}", ex.Message);
-                method();
+                if (!started)
+                {
+                    method();
+                }
             }
 
 
@@ -279,43 +291,55 @@ namespace BrivaTec.Plugins
         /// </summary>
         protected void Invoke(MethodInvoker method)
         {
+            // Set once the method starts, so a failure inside it is logged, not run again.
+            bool started = false;
+            MethodInvoker run = () => { started = true; method(); };
             try
             {
                 if (this != null && this.InvokeRequired)
                 {
-                    base.Invoke(method);
+                    base.Invoke(run);
                 }
                 else
                 {
-                    method();
+                    run();
                 }
             }
             catch (Exception ex)
             {
                 this.Core.Log(LoggerType.kWarning, "ControlP :: Invoke[1]异常,msg:{0}", ex.Message);
-                method();
+                if (!started)
+                {
+                    method();
+                }
             }
 
 
         }
         protected void Invoke(MethodInvoker method, ISynchronizeInvoke si)
         {
+            // Set once the method starts, so a failure inside it is logged, not run again.
+            bool started = false;
+            MethodInvoker run = () => { started = true; method(); };
 
             try
             {
                 if (si != null && si.InvokeRequired)
                 {
-                    si.Invoke(method, null);
+                    si.Invoke(run, null);
                 }
                 else
                 {
-                    method();
+                    run();
                 }
             }
             catch (Exception ex)
             {
                 this.Core.Log(LoggerType.kWarning, "ControlP :: Invoke[2]异常,msg:{0}", ex.Message);
-                method();
+                if (!started)
+                {
+                    method();
+                }
             }
 
 

@@ -239,91 +239,115 @@ namespace BrivaTec.Plugins
 
 
         /// <summary>
-        /// Marshals to this form's thread; on exception the method is run again inline, so it may
-        /// run twice or off-thread.
+        /// Marshals to this form's thread; if that fails the method is run inline instead. A failure
+        /// inside the method is logged and the method is not run a second time.
         /// </summary>
         protected void BeginInvoke(MethodInvoker method)
         {
+            // Set once the method starts, so a failure inside it is logged, not run again.
+            bool started = false;
+            MethodInvoker run = () => { started = true; method(); };
             try
             {
                 if (this != null && this.InvokeRequired)
                 {
-                    base.BeginInvoke(method);
+                    base.BeginInvoke(run);
                 }
                 else
                 {
-                    method();
+                    run();
                 }
             }
             catch (Exception ex)
             {
                 // Core is null before Init, so this logging call itself throws in that window.
                 this.Core.Log(LoggerType.kWarning, "WinFormAppbase :: BeginInvoke[1]异常,msg:{0}", ex.Message);
-                method();
+                if (!started)
+                {
+                    method();
+                }
             }
             
 
         }
         protected void BeginInvoke(MethodInvoker method, ISynchronizeInvoke si)
         {
+            // Set once the method starts, so a failure inside it is logged, not run again.
+            bool started = false;
+            MethodInvoker run = () => { started = true; method(); };
             try
             {
                 if (si!=null && si.InvokeRequired)
                 {
-                    si.BeginInvoke(method, null);
+                    si.BeginInvoke(run, null);
                 }
                 else
                 {
-                    method();
+                    run();
                 }
             }
             catch (Exception ex)
             {
                 this.Core.Log(LoggerType.kWarning, "WinFormAppbase :: BeginInvoke[2]异常,msg:{0}", ex.Message);
-                method();
+                if (!started)
+                {
+                    method();
+                }
             }
 
 
         }
         protected void Invoke(MethodInvoker method)
         {
+            // Set once the method starts, so a failure inside it is logged, not run again.
+            bool started = false;
+            MethodInvoker run = () => { started = true; method(); };
             try
             {
                 if (this != null && this.InvokeRequired)
                 {
-                    base.Invoke(method);
+                    base.Invoke(run);
                 }
                 else
                 {
-                    method();
+                    run();
                 }
             }
             catch (Exception ex)
             {
                 this.Core.Log(LoggerType.kWarning, "WinFormAppbase :: Invoke[1]异常,msg:{0}", ex.Message);
-                method();
+                if (!started)
+                {
+                    method();
+                }
             }
 
 
         }
         protected void Invoke(MethodInvoker method, ISynchronizeInvoke si)
         {
+            // Set once the method starts, so a failure inside it is logged, not run again.
+            bool started = false;
+            MethodInvoker run = () => { started = true; method(); };
 
             try
             {
                 if (si != null && si.InvokeRequired)
                 {
-                    si.Invoke(method, null);
+                    si.Invoke(run, null);
                 }
                 else
                 {
-                    method();
+                    run();
                 }
             }
             catch (Exception ex)
             {
                 this.Core.Log(LoggerType.kWarning, "WinFormAppbase :: Invoke[2]异常,msg:{0}", ex.Message);
-                method();
+                if (!started)
+                {
+                    method();
+                }
             }
 
 
@@ -383,7 +407,7 @@ namespace BrivaTec.Plugins
         #region IDisposable 相关代码
         /// <summary>
         /// The containers are disposed only on the explicit dispose path, and Containers is null
-        /// afterwards.
+        /// afterwards; components is cleared too, so a second Dispose skips this block.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
@@ -392,6 +416,7 @@ namespace BrivaTec.Plugins
                 _containers.Dispose();
                 _containers = null;
                 components.Dispose();
+                components = null;
             }
             base.Dispose(disposing);
         }

@@ -1,3 +1,6 @@
+using System;
+using System.Text.RegularExpressions;
+using System.Threading;
 using System.Windows.Forms;
 using BrivaTec.Core;
 using BrivaTec.Plugins;
@@ -81,6 +84,61 @@ namespace BrivaTec.Tests
                 Assert.True(Send(panel, new SysNoticeContent((int)SysNoticeKey.kShowInContainer, host), SysNotice.NOTICE_TYPE).Result);
                 Assert.Equal(2, host.Controls.Count);
                 Assert.False(((Form)form).TopLevel);
+            }
+        }
+
+        [Fact]
+        public void WorkThatThrowsOnTheUiThreadIsLoggedAndRunsOnce()
+        {
+            using (CoreBase core = Helpers.StartCore())
+            using (Form host = new Form())
+            {
+                long mark = Helpers.LogMark();
+                TestPanel panel = Helpers.Plugin<TestPanel>(core.FindPlugin("Panel", "panel", (int)PlugingTypeEnum.kControl));
+                TestMainForm form = Helpers.Plugin<TestMainForm>(core.CreatePlugin((int)PlugingTypeEnum.kWinFormControl, "MainForm", "m2"));
+                int formRuns = 0;
+
+                Assert.True(Send(panel, new SysNoticeContent((int)SysNoticeKey.kShowDialog, null), SysNotice.NOTICE_TYPE).Result);
+                form.BeginInvokeOnUiThread(() =>
+                {
+                    formRuns++;
+                    throw new InvalidOperationException("form");
+                });
+                Assert.Equal(1, formRuns);
+                form.Dispose();
+                form.Dispose();
+
+                host.Controls.Add(panel);
+                host.Show();
+                int runs = 0;
+                bool offUiThread = false;
+                Thread worker = new Thread(() =>
+                {
+                    try
+                    {
+                        panel.InvokeOnUiThread(() =>
+                        {
+                            runs++;
+                            offUiThread |= panel.InvokeRequired;
+                            throw new InvalidOperationException("ui");
+                        });
+                    }
+                    catch (InvalidOperationException)
+                    {
+                    }
+                });
+                worker.Start();
+                while (!worker.Join(20))
+                {
+                    Application.DoEvents();
+                }
+
+                Assert.Equal(1, runs);
+                Assert.False(offUiThread);
+                string log = Helpers.LogSince(mark);
+                Assert.Single(Regex.Matches(log, "ControlP :: BeginInvoke\\[1\\]异常"));
+                Assert.Single(Regex.Matches(log, "WinFormAppbase :: BeginInvoke\\[1\\]异常"));
+                Assert.Single(Regex.Matches(log, "ControlP :: Invoke\\[1\\]异常"));
             }
         }
     }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Threading;
+using System.Windows.Forms;
 using BrivaTec.Core;
 using BrivaTec.Plugins;
 
@@ -100,6 +101,11 @@ namespace BrivaTec.Tests
         {
             Record.Answer(this, content, ref result);
         }
+
+        public void BeginInvokeOnUiThread(MethodInvoker method)
+        {
+            BeginInvoke(method);
+        }
     }
 
     public class TestPanel : UserControlPluginBase
@@ -125,6 +131,11 @@ namespace BrivaTec.Tests
         protected override void OnProcessAppNotice(PluginHandle sender, AppNoticeContent content, ref AppNoticeResult result)
         {
             Record.Answer(this, content, ref result);
+        }
+
+        public void InvokeOnUiThread(MethodInvoker method)
+        {
+            Invoke(method);
         }
     }
 
