@@ -7,8 +7,9 @@ namespace BrivaTec.Core
     class ComponentFactory
     {
         /// <summary>
-        /// A rooted path is loaded with LoadFile. Anything else has its directory and extension
-        /// stripped and is loaded by name, for example "plugins\\A.dll" becomes "A".
+        /// A rooted path is loaded with LoadFile. Anything else has its directory and a .dll or .exe
+        /// extension stripped and is loaded by name, for example "plugins\\A.dll" becomes "A"; a
+        /// dotted or full assembly name is kept whole.
         /// </summary>
         protected static Assembly GetAssembly(string assemblyNameOrPath)
         {
@@ -23,7 +24,12 @@ namespace BrivaTec.Core
                 }
                 else // 不带 路径的是短路径或全程名
                 {
-                    path = System.IO.Path.GetFileNameWithoutExtension(assemblyNameOrPath);
+                    path = System.IO.Path.GetFileName(assemblyNameOrPath);
+                    string extension = System.IO.Path.GetExtension(path).ToLowerInvariant();
+                    if (extension == ".dll" || extension == ".exe")
+                    {
+                        path = System.IO.Path.GetFileNameWithoutExtension(path);
+                    }
                     newAssembly = System.Reflection.Assembly.Load(path);
                 }
                 return newAssembly;

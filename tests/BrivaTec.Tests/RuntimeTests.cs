@@ -148,6 +148,8 @@ namespace BrivaTec.Tests
 
             Assert.Equal(typeof(EchoService).FullName, ComponentFactory.Create(Model(typeof(EchoService).FullName, rooted)).GetType().FullName);
             Assert.IsType<EchoService>(ComponentFactory.Create(Model(typeof(EchoService).FullName, "plugins/BrivaTec.Tests.dll")));
+            Assert.IsType<EchoService>(ComponentFactory.Create(Model(typeof(EchoService).FullName, "BrivaTec.Tests")));
+            Assert.IsType<EchoService>(ComponentFactory.Create(Model(typeof(EchoService).FullName, typeof(EchoService).Assembly.FullName)));
             Assert.Null(ComponentFactory.Create(Model("BrivaTec.Tests.NoSuchType", "BrivaTec.Tests.dll")));
             ComponentCreateException error = Assert.Throws<ComponentCreateException>(() => ComponentFactory.Create(Model("T", "NoSuchAssembly.dll")));
             Assert.Contains("NoSuchAssembly", error.Message);
