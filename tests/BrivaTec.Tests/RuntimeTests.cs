@@ -1,11 +1,13 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using System.Xml;
 using BrivaTec.Core;
 using BrivaTec.Core.Collection;
 using BrivaTec.Core.ComponentModel;
 using BrivaTec.Core.Configuration;
+using BrivaTec.Core.Runtime;
 using BrivaTec.Utilities;
 using Xunit;
 
@@ -38,6 +40,9 @@ namespace BrivaTec.Tests
                 Assert.Equal(4, core.FindAll().PluginList.Count);
                 Assert.Equal("Tool_1", tool.InstanceId);
                 Assert.Equal("uo", tool.UserObject);
+                IContainer top = (IContainer)typeof(RuntimeMgmt4Utility).GetField("_topContainer", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .GetValue(typeof(CoreBase).GetField("_runtime4Utility", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(core));
+                Assert.Same(tool, top.Get("Tool_1"));
                 Assert.Null(core.CreatePlugin(Service, "Nope", "x"));
                 Assert.Null(core.CreatePlugin(Service, "Missing", "x"));
                 Assert.Contains("创建Plugin[tag:2001,compId：Nope", Helpers.LogSince(mark));
@@ -50,6 +55,7 @@ namespace BrivaTec.Tests
                 Assert.Single(core.FindPlugins("Echo", Service).PluginList);
                 Assert.Null(core.FindPlugins((object)"uo", Service));
                 Assert.Null(core.FindUtility("Tool"));
+                Assert.False(top.ContainsKey("Tool_1"));
             }
         }
 

@@ -98,8 +98,8 @@ namespace BrivaTec.Core.Runtime
                     });
 
                 _utilityCollection.Add(componentId, instanceId, uBase);
-                // Added under a generated key, not the instance id.
-                _topContainer.Add(uBase);
+                // Keyed by the instance id, which is what Remove looks it up by.
+                _topContainer.Add(uBase, instanceId);
                 return uBase;
             }
         }
@@ -139,8 +139,6 @@ namespace BrivaTec.Core.Runtime
         public override void Remove(IComponent component)
         {
             _utilityCollection.Remove(component.InstanceId);
-            // Removes by key, but CreateUtility stored the utility under a generated key, so this
-            // key lookup does not find it.
             _topContainer.Remove(component.InstanceId);
         }
 
