@@ -885,10 +885,11 @@ namespace BrivaTec.Core
                 if (disposing)
                 {
                     _logger.Close();
-                    this._runtime4Service.Dispose();
-                    this._runtime4Winform.Dispose();
-                    this._runtime4Utility.Dispose();
-                    this._runtime4Control.Dispose();
+                    // The managers are null when OnRun failed or never ran.
+                    this._runtime4Service?.Dispose();
+                    this._runtime4Winform?.Dispose();
+                    this._runtime4Utility?.Dispose();
+                    this._runtime4Control?.Dispose();
                     this._noticeDispatcher.Dispose();
 
                     this._runtime4Service = null;

@@ -93,7 +93,10 @@ namespace BrivaTec.Tests
             File.Move(config, config + ".away");
             try
             {
-                Assert.Throws<FileNotFoundException>(() => new CoreBase().RunOnThread(CoreRunArgs.Create4ConsoleApp()));
+                CoreBase core = new CoreBase();
+                Assert.Throws<FileNotFoundException>(() => core.RunOnThread(CoreRunArgs.Create4ConsoleApp()));
+                core.Dispose();
+                Assert.True(core.IsDisposed);
             }
             finally
             {
