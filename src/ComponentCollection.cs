@@ -44,8 +44,11 @@ namespace BrivaTec
 
         public bool ContainsKey(string key)
         {
-            // Not locked; Get calls it while holding the lock.
-            return _componentHash.ContainsKey(key);
+            // Get calls it while holding the lock, which is re-entrant.
+            lock (_syncRoot)
+            {
+                return _componentHash.ContainsKey(key);
+            }
         }
 
         /// <summary>
@@ -111,8 +114,10 @@ namespace BrivaTec
         /// </summary>
         public void Clear()
         {
-            // Not locked, unlike Add and Remove.
-            _componentHash.Clear();
+            lock (_syncRoot)
+            {
+                _componentHash.Clear();
+            }
         }
 
         protected virtual void Dispose(bool disposing)

@@ -81,12 +81,14 @@ namespace BrivaTec
                 throw new InvalidCastException("添加的组件不是Control组件.");
             }
 
+            // A duplicate key throws here, before the control is renamed or placed.
+            _components.Add(component, key);
+
             // The key becomes the control's Name, which is what Remove(string) later matches
             // through RemoveByKey.
             control.Name = key;
             _containerControl.Controls.Add(control);
 
-            _components.Add(component, key);
             control.Show();
         }
 

@@ -83,6 +83,8 @@ namespace BrivaTec
             {
                 throw new InvalidCastException("添加的组件不是WinForm组件.");
             }
+            // A duplicate key throws here, before the form is changed or placed.
+            _components.Add(component, key);
             form.TopLevel = false;
 
             // The key becomes the form's Name, which is what Remove(string) later matches through
@@ -90,7 +92,6 @@ namespace BrivaTec
             form.Name = key;
             _containerControl.Controls.Add(form);
 
-            _components.Add(component, key);
             form.Show();
         }
 
