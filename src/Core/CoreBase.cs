@@ -292,7 +292,7 @@ namespace BrivaTec.Core
         }
         protected virtual NoticeResult OnProcessingUnknownNotice(Notice notice)
         {
-            return new SysNoticeResult(false, "基类中未实现类型为{0}的消息。", notice.NoticeType);
+            return new SysNoticeResult(false, string.Format("基类中未实现类型为{0}的消息。", notice.NoticeType));
         }
 
         /// <summary>
@@ -757,8 +757,7 @@ namespace BrivaTec.Core
 
         #region 工具类相关接口
         /// <summary>
-        /// Control components are not handled by this switch, and neither are unknown tags; both
-        /// are ignored without notice.
+        /// Unknown tags are ignored without notice.
         /// </summary>
         public void RemoveComponent(IComponent comp)
         {
@@ -771,6 +770,9 @@ namespace BrivaTec.Core
                 case (int)PlugingTypeEnum.kWinFormControl:
                     Log(LoggerType.kDebug, "【RemoveComponent】【{0}|{1}】==>[Core] :: pluginInstance:{0},guid:{1}", comp.InstanceId, comp.GUID);
                     this._runtime4Winform.Remove(comp);
+                    break;
+                case (int)PlugingTypeEnum.kControl:
+                    this._runtime4Control.Remove(comp);
                     break;
                 case (int)PlugingTypeEnum.kUtility:
                     this._runtime4Utility.Remove(comp);

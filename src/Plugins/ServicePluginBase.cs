@@ -171,9 +171,7 @@ namespace BrivaTec.Plugins
         /// <param name="content"></param>
         protected virtual void OnProcessUnknownNotice(PluginHandle sender, NoticeContent content, string noticeType, ref NoticeResult result)
         {
-            // The {0} placeholder is not formatted; noticeType is passed as the result object
-            // instead.
-            result = new SysNoticeResult(false, "未知的Notice[NoticeType:{0}]未处理。", noticeType);
+            result = new SysNoticeResult(false, string.Format("未知的Notice[NoticeType:{0}]未处理。", noticeType));
         }
 
         /// <summary>

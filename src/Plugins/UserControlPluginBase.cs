@@ -194,7 +194,7 @@ namespace BrivaTec.Plugins
         /// </summary>
         protected virtual void OnProcessAppNotice(PluginHandle sender, AppNoticeContent content, ref AppNoticeResult result)
         {
-            result = new AppNoticeResult(false,"AppNotice处理程序中未找到处理key={0}的方法.",content.Key);
+            result = new AppNoticeResult(false,string.Format("AppNotice处理程序中未找到处理key={0}的方法.",content.Key));
 
         }
 
@@ -203,9 +203,8 @@ namespace BrivaTec.Plugins
         /// </summary>
         protected virtual void OnProcessUnknownNotice(PluginHandle sender, NoticeContent content, string noticeType, ref NoticeResult result)
         {
-            // The failure result is a SysNoticeResult even for unknown types; the format argument
-            // is passed separately to the constructor.
-            result= new SysNoticeResult(false,"UnknownNotice中未找到处理方法，noticeType:{0}",noticeType);
+            // The failure result is a SysNoticeResult even for unknown types.
+            result= new SysNoticeResult(false,string.Format("UnknownNotice中未找到处理方法，noticeType:{0}",noticeType));
 
         }
 

@@ -215,7 +215,7 @@ namespace BrivaTec.Plugins
         /// </summary>
         protected virtual void OnProcessAppNotice(PluginHandle sender, AppNoticeContent content, ref AppNoticeResult result)
         {
-            result = new AppNoticeResult(false,"AppNotice处理程序中未找到处理key={0}的方法.",content.Key);
+            result = new AppNoticeResult(false,string.Format("AppNotice处理程序中未找到处理key={0}的方法.",content.Key));
 
         }
 
@@ -224,7 +224,7 @@ namespace BrivaTec.Plugins
         /// </summary>
         protected virtual void OnProcessUnknownNotice(PluginHandle sender, NoticeContent content, string noticeType, ref NoticeResult result)
         {
-            result= new SysNoticeResult(false,"UnknownNotice中未找到处理方法，noticeType:{0}",noticeType);
+            result= new SysNoticeResult(false,string.Format("UnknownNotice中未找到处理方法，noticeType:{0}",noticeType));
 
         }
 

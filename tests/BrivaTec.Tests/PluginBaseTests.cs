@@ -63,7 +63,7 @@ namespace BrivaTec.Tests
                     Assert.True(init.Result);
                     Assert.False(unknownKey.Result);
                     Assert.False(unknownType.Result);
-                    Assert.Equal("Other", unknownType.ResultObj);
+                    Assert.Contains("Other", unknownType.Message);
                 }
                 Assert.False(Send(new ServicePluginBase(), new AppNoticeContent(4, "x"), AppNotice.NOTICE_TYPE).Result);
             }
