@@ -42,7 +42,7 @@ namespace BrivaTec
         {
             // The priority enum becomes the first AppNotice argument and this handle is the
             // target.
-            BrivaTec.Core.AppNotice notice = new BrivaTec.Core.AppNotice((int)priority, 1, sender, this , content);
+            BrivaTec.Core.AppNotice notice = new BrivaTec.Core.AppNotice((int)priority, (int)NoticeProcessType.kDispatchToPlugin, sender, this , content);
 
             // The core is cast to ICore4Plugin here, so a core that does not implement it throws
             // InvalidCastException.
@@ -51,8 +51,8 @@ namespace BrivaTec
 
         public NoticeResult SyncNotify(IPlugin sender, BrivaTec.Core.AppNoticeContent content)
         {
-            // The priority is fixed at 4 here, while PluginListHandle.SyncNotify uses 2.
-            BrivaTec.Core.AppNotice notice = new BrivaTec.Core.AppNotice (4, 1, sender, this, content);
+            // The priority is fixed at Highest here, while PluginListHandle.SyncNotify uses Normal.
+            BrivaTec.Core.AppNotice notice = new BrivaTec.Core.AppNotice ((int)NoticePriority.Highest, (int)NoticeProcessType.kDispatchToPlugin, sender, this, content);
 
             return _core.SyncNotify(notice);
         }

@@ -35,8 +35,8 @@ namespace BrivaTec
 
         public NoticeResult SyncNotify(IPlugin sender, BrivaTec.Core.AppNoticeContent content)
         {
-            // The priority is fixed at 2 here, while PluginHandle.SyncNotify uses 4.
-            BrivaTec.Core.AppNotice notice = new BrivaTec.Core.AppNotice(2, (int)NoticeProcessType.kDispatchToPluginList, sender, this, content);
+            // The priority is fixed at Normal here, while PluginHandle.SyncNotify uses Highest.
+            BrivaTec.Core.AppNotice notice = new BrivaTec.Core.AppNotice((int)NoticePriority.Normal, (int)NoticeProcessType.kDispatchToPluginList, sender, this, content);
 
             return _core.SyncNotify(notice);
         }

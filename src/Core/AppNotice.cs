@@ -17,7 +17,7 @@ namespace BrivaTec.Core
         public override IPluginHandle Reciver { get { return _reciver; } }
         public override NoticeContent Content { get { return _content; } }
 
-        private int _priority = 2;
+        private int _priority = (int)NoticePriority.Normal;
         private int _peerType = -1;
         private IPlugin _sender = null;
         private IPluginHandle _reciver = null;

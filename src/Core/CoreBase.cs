@@ -426,7 +426,7 @@ namespace BrivaTec.Core
                 this._runtime4Control.Init(brivaTecRootModel.PluginModels);
 
 
-                this.Notify(new SysNotice(4, (int)NoticeProcessType.kDispatchToBroadcast
+                this.Notify(new SysNotice((int)NoticePriority.Highest, (int)NoticeProcessType.kDispatchToBroadcast
                     , null, null, new SysNoticeContent((int)SysNoticeKey.kStartupCompleted
                     , "插件已经初始化完成", null)));
 

@@ -20,7 +20,7 @@ namespace BrivaTec.Core
         /// <summary>
         /// The field defaults are always replaced by the constructor, which sets every field.
         /// </summary>
-        private int _priority = 2;
+        private int _priority = (int)NoticePriority.Normal;
         private int _peerType = -1;
         private IPlugin _sender = null;
         private IPluginHandle _reciver = null;

@@ -28,9 +28,9 @@ namespace BrivaTec.Plugins
         private object _userState;
         private ContainerCollection _containers;
         /// <summary>
-        /// Tag 2001 marks the plugin as a service; there is no setter.
+        /// The service tag marks the plugin as a service; there is no setter.
         /// </summary>
-        private int _tag = 2001;//服务类
+        private int _tag = (int)PlugingTypeEnum.kService;//服务类
 
         protected Container DefaultContainer
         {
@@ -137,11 +137,11 @@ namespace BrivaTec.Plugins
 
         protected void OnProcessSysNotice(PluginHandle sender, SysNoticeContent content, ref SysNoticeResult result)
         {
-            // Only key 12 is handled, running OnInitiailized and reporting success; every other
+            // Only kInit is handled, running OnInitiailized and reporting success; every other
             // key reports failure.
             switch (content.Key)
             {
-                case 12:
+                case (int)SysNoticeKey.kInit:
                     OnInitiailized();
                     result = new SysNoticeResult(true, "",null);
                     break;

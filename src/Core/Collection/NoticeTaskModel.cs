@@ -21,16 +21,16 @@ namespace BrivaTec.Core.Collection
         }
 
         /// <summary>
-        /// Out-of-range integers are clamped: below 0 becomes Lowest, above 4 becomes Highest, and
-        /// 0 to 4 are cast directly to NoticePriority.
+        /// Out-of-range integers are clamped: below Lowest becomes Lowest, above Highest becomes
+        /// Highest, and the values between are cast directly to NoticePriority.
         /// </summary>
         public NoticeTaskModel(TNotice notice, int priority) : this(notice)
         {
-            if (priority < 0)
+            if (priority < (int)NoticePriority.Lowest)
             {
                 Priority = NoticePriority.Lowest;
             }
-            else if (priority > 4)
+            else if (priority > (int)NoticePriority.Highest)
             {
                 Priority = NoticePriority.Highest;
             }
