@@ -100,13 +100,13 @@ namespace BrivaTec
         {
             // Non-Control components skip the control search and are only dropped from the
             // component collection.
-            Control control0 = component as Control;
+            Control targetControl = component as Control;
             Control control = null;
-            if (control0 != null)
+            if (targetControl != null)
             {
                 foreach (Control ctl in _containerControl.Controls)
                 {
-                    if (ctl.Equals(control0))
+                    if (ctl.Equals(targetControl))
                     {
                         control = ctl;
                         break;

@@ -142,13 +142,13 @@ namespace BrivaTec.Core
             Log(LoggerType.kDebug, "[Core] :: OnDispatchToPlugin :: 线程【{1}】,在处理消息{0}", notice.ToString(), System.Threading.Thread.CurrentThread.ManagedThreadId);
             NoticeResult result = new SysNoticeResult(true, "");
 
-            PluginHandle plugsHandeInstance = notice.Reciver as PluginHandle;
-            Log(LoggerType.kDebug, "[Core] :: OnDispatchToPlugin :: 线程【{2}】,在处理消息{0},消息接收者是否为空:{1}", notice.ToString(), plugsHandeInstance == null, System.Threading.Thread.CurrentThread.ManagedThreadId);
-            if (plugsHandeInstance == null)
+            PluginHandle receiverHandle = notice.Reciver as PluginHandle;
+            Log(LoggerType.kDebug, "[Core] :: OnDispatchToPlugin :: 线程【{2}】,在处理消息{0},消息接收者是否为空:{1}", notice.ToString(), receiverHandle == null, System.Threading.Thread.CurrentThread.ManagedThreadId);
+            if (receiverHandle == null)
             {
                 return new SysNoticeResult(false, "消息接收者为空或者指定错误的对象。");
             }
-            IPlugin plugin = plugsHandeInstance.Plugin;
+            IPlugin plugin = receiverHandle.Plugin;
             Log(LoggerType.kDebug, "[Core] :: OnDispatchToPlugin :: 线程【{2}】,在处理消息{0},消息接收Plugin是否为空:{1}", notice.ToString(), plugin == null, System.Threading.Thread.CurrentThread.ManagedThreadId);
             if (plugin == null)
             {
@@ -571,10 +571,10 @@ namespace BrivaTec.Core
             }
             catch (Exception ex)
             {
-                string strVal = string.Empty;
+                string trace = string.Empty;
                 string errMsg = string.Empty;
-                errMsg = ExceptionParser.ParseException(ex, out strVal);
-                _logger.Log(LoggerType.kError, "[Core  ]:: CreatePlugin :: 创建Plugin[tag:{0},compId：{1},alias:{2}]失败，msg:{3},trace{4}", componentTag, componentId, instanceAlias, errMsg, strVal);
+                errMsg = ExceptionParser.ParseException(ex, out trace);
+                _logger.Log(LoggerType.kError, "[Core  ]:: CreatePlugin :: 创建Plugin[tag:{0},compId：{1},alias:{2}]失败，msg:{3},trace{4}", componentTag, componentId, instanceAlias, errMsg, trace);
             }
             return retPlugin;
         }
@@ -676,25 +676,25 @@ namespace BrivaTec.Core
         /// </summary>
         public PluginListHandle FindAll()
         {
-            List<IPlugin> tempList = new List<IPlugin>();
+            List<IPlugin> allPlugins = new List<IPlugin>();
 
-            List<IPlugin> plugins = _runtime4Winform.FindAll();
-            List<IPlugin> plugins1 = _runtime4Service.FindAll();
-            List<IPlugin> plugins2 = _runtime4Control.FindAll();
+            List<IPlugin> winformPlugins = _runtime4Winform.FindAll();
+            List<IPlugin> servicePlugins = _runtime4Service.FindAll();
+            List<IPlugin> controlPlugins = _runtime4Control.FindAll();
 
-            if (plugins != null)
+            if (winformPlugins != null)
             {
-                tempList.AddRange(plugins);
+                allPlugins.AddRange(winformPlugins);
             }
-            if (plugins1 != null)
+            if (servicePlugins != null)
             {
-                tempList.AddRange(plugins1);
+                allPlugins.AddRange(servicePlugins);
             }
-            if (plugins2 != null)
+            if (controlPlugins != null)
             {
-                tempList.AddRange(plugins2);
+                allPlugins.AddRange(controlPlugins);
             }
-            return new PluginListHandle(this, tempList);
+            return new PluginListHandle(this, allPlugins);
         }
         #endregion
 

@@ -118,16 +118,16 @@ namespace BrivaTec.Plugins
                 case "SysNotice":
                     // The current result is copied into a typed result so the handler starts from
                     // the caller's values; the handler's value then replaces result.
-                    SysNoticeResult sr = new SysNoticeResult(result.Result,result.Message,result.ResultObj);
+                    SysNoticeResult sysResult = new SysNoticeResult(result.Result,result.Message,result.ResultObj);
                     // A content that is not a SysNoticeContent arrives as null, and
                     // OnProcessSysNotice then throws on content.Key.
-                    OnProcessSysNotice(sender, content as SysNoticeContent, ref sr);
-                    result = sr;
+                    OnProcessSysNotice(sender, content as SysNoticeContent, ref sysResult);
+                    result = sysResult;
                     break;
                 case "AppNotice":
-                    AppNoticeResult ar = new AppNoticeResult(result.Result, result.Message, result.ResultObj);
-                    OnProcessAppNotice(sender, content as AppNoticeContent, ref ar);
-                    result = ar;
+                    AppNoticeResult appResult = new AppNoticeResult(result.Result, result.Message, result.ResultObj);
+                    OnProcessAppNotice(sender, content as AppNoticeContent, ref appResult);
+                    result = appResult;
                     break;
                 default:
                     OnProcessUnknownNotice(sender, content, noticeType, ref result);

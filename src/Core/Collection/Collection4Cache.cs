@@ -106,14 +106,14 @@ namespace BrivaTec.Core.Collection
             {
                 if (_components.ContainsKey(componentId))
                 {
-                    var item = _components[componentId];
+                    var instances = _components[componentId];
                     // Returns the first instance whose alias matches; with duplicate aliases the
                     // pick follows dictionary order.
-                    foreach (var pair in item.Values)
+                    foreach (var component in instances.Values)
                     {
-                        if (pair.AliasInstance == instanceAlias)
+                        if (component.AliasInstance == instanceAlias)
                         {
-                            return pair;
+                            return component;
                         }
                     }
                 }

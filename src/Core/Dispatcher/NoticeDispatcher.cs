@@ -243,14 +243,14 @@ namespace BrivaTec.Core.Dispatcher
         /// </summary>
         protected NoticeResult OnActionHandlingNotice(Notice notice)
         {
-            NoticeResult notResult = null;
+            NoticeResult noticeResult = null;
             HandlingNoticeEventArgs e = new HandlingNoticeEventArgs(notice);
             if (OnHandlingNotice != null)
             {
                 OnHandlingNotice(this, e);
-                notResult = e.Result;
+                noticeResult = e.Result;
             }
-            return notResult;
+            return noticeResult;
         }
 
         protected void OnActionHandledNotice(Notice notice, NoticeResult result)

@@ -127,14 +127,12 @@ namespace BrivaTec.Core.Runtime
 
         public IPlugin FindPlugin(string instanceId)
         {
-            IPlugin plugin = _pluginCollection.Find(instanceId);
-            return plugin;
+            return _pluginCollection.Find(instanceId);
         }
 
         public IPlugin FindPlugin(string componentId, string alias)
         {
-            IPlugin plugin = _pluginCollection.Find(componentId, alias);
-            return plugin;
+            return _pluginCollection.Find(componentId, alias);
         }
 
         public List<IPlugin> FindPlugins(string componentId)

@@ -68,7 +68,7 @@ namespace BrivaTec.Core.Runtime
             lock (_syncroot)
             {
                 UTUtilityModel uModel = null;
-                IUtility uBase = null;
+                IUtility utility = null;
                 // The instance id is reserved before the model lookup, so an unknown componentId
                 // throws KeyNotFoundException after an id was already taken.
                 string instanceId = _utilityCollection.NextInstanceId(componentId);
@@ -79,15 +79,15 @@ namespace BrivaTec.Core.Runtime
                 // controls.
                 Invoke(delegate()
                 {
-                    uBase = ComponentFactory.Create(uModel) as IUtility;
+                    utility = ComponentFactory.Create(uModel) as IUtility;
                 });
 
-                if (uBase == null)
+                if (utility == null)
                 {
                     throw new InvalidCastException("创建转换成UtilityBase的对象为空。");
                 }
                 // Init runs on the calling thread, not inside Invoke.
-                uBase.Init(_core, _appConfigObj,
+                utility.Init(_core, _appConfigObj,
                     new UtilityInitArgs()
                     {
                         ComponentId = componentId,
@@ -97,23 +97,21 @@ namespace BrivaTec.Core.Runtime
                         Data = data
                     });
 
-                _utilityCollection.Add(componentId, instanceId, uBase);
+                _utilityCollection.Add(componentId, instanceId, utility);
                 // Keyed by the instance id, which is what Remove looks it up by.
-                _topContainer.Add(uBase, instanceId);
-                return uBase;
+                _topContainer.Add(utility, instanceId);
+                return utility;
             }
         }
 
         public IUtility FindUtility(string instanceId)
         {
-            IUtility uBase = _utilityCollection.Find(instanceId);
-            return uBase;
+            return _utilityCollection.Find(instanceId);
         }
 
         public IUtility FindUtility(string componentId, string alias)
         {
-            IUtility uBase = _utilityCollection.Find(componentId, alias);
-            return uBase;
+            return _utilityCollection.Find(componentId, alias);
         }
 
         public List<IUtility> FindUtilities(string componentId)
