@@ -9,7 +9,7 @@ using Xunit;
 namespace BrivaTec.Tests
 {
     /// <summary>
-    /// Jobs 12 to 14: restart and exit, the log and the message box.
+    /// Restart and exit, the log and the message box.
     /// </summary>
     public class AppTests
     {

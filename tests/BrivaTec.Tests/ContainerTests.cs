@@ -7,7 +7,7 @@ using Xunit;
 namespace BrivaTec.Tests
 {
     /// <summary>
-    /// Job 10: containers and their collections.
+    /// Containers and their collections.
     /// </summary>
     public class ContainerTests
     {

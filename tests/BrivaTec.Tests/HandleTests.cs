@@ -6,7 +6,7 @@ using Xunit;
 namespace BrivaTec.Tests
 {
     /// <summary>
-    /// Jobs 7 to 9: WinForm, control and service plugins through their handles.
+    /// WinForm, control and service plugins through their handles.
     /// </summary>
     public class HandleTests
     {

@@ -6,8 +6,7 @@ using Xunit;
 namespace BrivaTec.Tests
 {
     /// <summary>
-    /// Jobs 3 to 5: notices to one plugin, to a list, to all and to the core, and their failed
-    /// results.
+    /// Notices to one plugin, to a list, to all and to the core, and their failed results.
     /// </summary>
     public class NoticeTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 namespace BrivaTec.Tests
 {
     /// <summary>
-    /// Job 11: what the plugin and utility bases do with Init and OnNotify.
+    /// What the plugin and utility bases do with Init and OnNotify.
     /// </summary>
     public class PluginBaseTests
     {

@@ -14,7 +14,8 @@ using Xunit;
 namespace BrivaTec.Tests
 {
     /// <summary>
-    /// Job 6, and the instance ids, configuration and assembly loading it rests on.
+    /// Creating, finding and removing components, and the instance ids, configuration and
+    /// assembly loading that rests on.
     /// </summary>
     public class RuntimeTests
     {

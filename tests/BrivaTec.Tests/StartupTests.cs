@@ -6,7 +6,7 @@ using Xunit;
 namespace BrivaTec.Tests
 {
     /// <summary>
-    /// Jobs 1 and 2: BrivaTec.exe's Main with and without a first window.
+    /// BrivaTec.exe's Main with and without a first window.
     /// </summary>
     public class StartupTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace BrivaTec.Tests
 {
     /// <summary>
-    /// Jobs 15 and 16, and the order of the notice queue.
+    /// The JSON converters, the exception text and the order of the notice queue.
     /// </summary>
     public class ToolTests
     {
